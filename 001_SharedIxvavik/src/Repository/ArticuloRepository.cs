@@ -223,9 +223,9 @@ namespace SharedIxvavik.Repository
         {
             try
             {
-                // This lookup always uses the shared connection and no transaction, so it cannot
-                // see rows written earlier in the caller's open transaction.
-                var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id);
+                // The lookup uses the caller's connection and transaction, so it sees rows written
+                // earlier in the caller's open transaction.
+                var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
                 if (artEncontrado == null)
                 {
                     // Si no existe el articulo
@@ -281,7 +281,7 @@ namespace SharedIxvavik.Repository
                 if (art.Id == null || art.Id == 0)
                 {
                     // Si no existe el articulo entonces lo buscamos
-                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id);
+                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
                     if (artEncontrado == null)
                         throw new Exception("No se encontro ningun articulo " + art.Clave);
 
@@ -341,12 +341,13 @@ namespace SharedIxvavik.Repository
             try
             {
                 // Only the kinds flagged as changed are updated, and only when their lists were
-                // loaded by GetDiferencias.
+                // loaded by GetDiferencias. The previous value is set to the current one, so the
+                // row no longer counts as changed.
                 if (art.Diferencia_Existencia && art.ExistenciaPublicaciones?.Count() > 0)
-                    art.ExistenciaPublicaciones.ForEach(e => iExistenciaArticuloRepository.Update(e, dbConexion, transaction));
+                    art.ExistenciaPublicaciones.ForEach(e => { e.Exist_Anterior = e.Existencia; iExistenciaArticuloRepository.Update(e, dbConexion, transaction); });
 
                 if (art.Diferencia_Precio && art.PreciosPublicacion?.Count() > 0)
-                    art.PreciosPublicacion.ForEach(p => iPrecioArticuloRepository.Update(p, dbConexion, transaction));
+                    art.PreciosPublicacion.ForEach(p => { p.Precio_Anterior = p.Precio; iPrecioArticuloRepository.Update(p, dbConexion, transaction); });
 
                 return true;
             }
@@ -364,7 +365,7 @@ namespace SharedIxvavik.Repository
                 if (art.Id == null || art.Id == 0)
                 {
                     // Si no existe el articulo entonces lo buscamos
-                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id);
+                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
                     if (artEncontrado == null)
                         throw new Exception("No se encontro ningun articulo " + art.Clave);
 

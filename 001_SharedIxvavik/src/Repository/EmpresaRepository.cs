@@ -65,9 +65,10 @@ namespace SharedIxvavik.Repository
                 query = !limit.HasValue ? query.Replace("[LIMIT]", "").Replace("[OFFSET]", "") : query.Replace("[LIMIT]", string.Format(" LIMIT {0}", limit));
                 query = !offset.HasValue ? query.Replace("[OFFSET]", "") : query.Replace("[OFFSET]", string.Format(" OFFSET {0}", offset));
 
-                // nombre is uppercased to match UPPER(nombre). The search term is passed raw, for
-                // the api id comparison, and wrapped for LIKE, so "ab" becomes "%AB%".
-                var parametros = new { nombre = nombre?.ToUpper(), busqueda, busquedaLike = "%" + busqueda?.ToUpper() + "%" };
+                // nombre is uppercased to match UPPER(nombre). The search term goes as a number
+                // for the api id comparison (null when it is not one), and wrapped for LIKE, so
+                // "ab" becomes "%AB%".
+                var parametros = new { nombre = nombre?.ToUpper(), busqueda = int.TryParse(busqueda, out int busquedaId) ? busquedaId : (int?)null, busquedaLike = "%" + busqueda?.ToUpper() + "%" };
 
                 // An empty list means no matches. A null return comes only from a failure logged
                 // below.

@@ -187,10 +187,9 @@ namespace SharedIxvavik.Repository
             {
                 var cSql = $@"SELECT[PAGINACION] * FROM VENTAS WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}[BUSQUEDA]";
                 cSql = (limit == 0 && offset == 0) ? cSql.Replace("[PAGINACION]", "") : cSql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
-                // Only the column values are upper-cased, so a lowercase search term does not
-                // match them.
+                // The columns and the term are both upper-cased, so matching ignores case.
                 cSql = !string.IsNullOrWhiteSpace(busqueda) ? cSql.Replace("[BUSQUEDA]", " and (upper(No_Orden) like @busqueda or upper(Folio) like @busqueda)") : cSql.Replace("[BUSQUEDA]", "");
-                var ventas = Dapper.SqlMapper.Query<VentaSimple>(dbConexion ?? _DbConexion, cSql, new { busqueda = $"%{busqueda}%" }, transaction: transaction, commandType: CommandType.Text)?.ToList();
+                var ventas = Dapper.SqlMapper.Query<VentaSimple>(dbConexion ?? _DbConexion, cSql, new { busqueda = $"%{busqueda?.Trim().ToUpper()}%" }, transaction: transaction, commandType: CommandType.Text)?.ToList();
                 if (ventas != null)
                     ventas.ForEach(venta =>
                     {
@@ -217,7 +216,7 @@ namespace SharedIxvavik.Repository
             {
                 var cSql = $@"SELECT COUNT(*) FROM VENTAS WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}[BUSQUEDA]";
                 cSql = !string.IsNullOrWhiteSpace(busqueda) ? cSql.Replace("[BUSQUEDA]", " and (upper(No_Orden) like @busqueda or upper(Folio) like @busqueda)") : cSql.Replace("[BUSQUEDA]", "");
-                return Dapper.SqlMapper.Query<int>(dbConexion ?? _DbConexion, cSql, new { busqueda = $"%{busqueda}%" }, transaction: transaction, commandType: CommandType.Text)?.FirstOrDefault() ?? 0;
+                return Dapper.SqlMapper.Query<int>(dbConexion ?? _DbConexion, cSql, new { busqueda = $"%{busqueda?.Trim().ToUpper()}%" }, transaction: transaction, commandType: CommandType.Text)?.FirstOrDefault() ?? 0;
             }
             catch (Exception ex)
             {
