@@ -21,6 +21,17 @@ namespace Tests
             PUERTO = int.Parse(Valor("FB_PUERTO", "3050"))
         };
 
+        private static readonly Lazy<string> _sicarX = new Lazy<string>(() => Iniciar(SicarXStandIn.Program.Crear, Valor("SICARX_URL", "http://127.0.0.1:5081")));
+
+        /// <summary>La URL del sustituto de SicarX, arrancado una vez dentro del proceso de pruebas.</summary>
+        public static string SicarX => _sicarX.Value;
+
+        private static string Iniciar(Func<string[], Microsoft.AspNetCore.Builder.WebApplication> crear, string url)
+        {
+            crear(new[] { "--urls", url }).StartAsync().GetAwaiter().GetResult();
+            return url;
+        }
+
         private static readonly Random _random = new Random();
         /// <summary>Un id de empresa nuevo por prueba, para que las corridas no se pisen.</summary>
         public static int NuevoId() { lock (_random) return _random.Next(100000, int.MaxValue); }

@@ -30,9 +30,14 @@ namespace SicarX.Library
         private readonly string URL = "https://api.sicarx.com";
         private readonly string URL_LOGIN = "https://7ew5wkc4jsnbb6ph2bd2r4o5540hqlea.lambda-url.us-east-1.on.aws/login/v1";
 
+        /// <summary>
+        /// The settings URL_API and URL_LOGIN, when present, replace the two hosts.
+        /// </summary>
         public APISicarX(List<Config> configs)
         {
             this._configs = configs;
+            if (!string.IsNullOrEmpty(Utils.GetValorTextByCfg(configs, "URL_API"))) URL = Utils.GetValorTextByCfg(configs, "URL_API");
+            if (!string.IsNullOrEmpty(Utils.GetValorTextByCfg(configs, "URL_LOGIN"))) URL_LOGIN = Utils.GetValorTextByCfg(configs, "URL_LOGIN");
             _Conversor = new Conversor(configs, this);
         }
 
@@ -242,8 +247,21 @@ namespace SicarX.Library
 
         public List<Almacen> GetAlmacenes()
         {
+            GraphQLRequest request = new GraphQLRequest
+            {
+                Query = @"
+                    query {
+                        warehouses {
+                            id
+                            name
+                        }
+                    }",
+                Variables = new { }
+            };
 
-            return null;
+            WarehousesList warehouses = POST_GRAPH<WarehousesList>(URL + $"/graph/v1/", request, nameof(GetAlmacenes));
+
+            return _Conversor.ConvertAlmacenes(warehouses.warehouses);
         }
 
         public List<CajaCobro> GetCajasCobro()
@@ -439,7 +457,7 @@ namespace SicarX.Library
         public SelfUser GetSelfUser()
         {
             HttpClient client = new();
-            var request = new HttpRequestMessage(HttpMethod.Get, "https://api.sicarx.com/company/v1/user/self");
+            var request = new HttpRequestMessage(HttpMethod.Get, URL + "/company/v1/user/self");
             request.Headers.Add("Authorization", this.ValidarToken());
             var response = client.SendAsync(request).Result;
 
@@ -922,7 +940,7 @@ namespace SicarX.Library
         private List<DocumentoFoliosOrigen> PostVenta(Venta venta, Sale sale)
         {
             HttpClient client = new HttpClient();
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "https://api.sicarx.com/sale/v1/sale");
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, URL + "/sale/v1/sale");
             request.Headers.Add("Authorization", ValidarToken());
             request.Content = new StringContent(JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), null, "application/json");
             HttpResponseMessage response = client.SendAsync(request).Result;
@@ -968,7 +986,7 @@ namespace SicarX.Library
         {
             string jsonBody = JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             HttpClient client = new HttpClient();
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "https://api.sicarx.com/documents/v1/sale/cancel");
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, URL + "/documents/v1/sale/cancel");
             request.Headers.Add("Authorization", ValidarToken());
 
             request.Content = new StringContent(JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), null, "application/json");
@@ -1009,7 +1027,7 @@ namespace SicarX.Library
                 motivoCancelacion
             }
         }",
-                Variables = new { objectId = folio.Erp_Id, branchId = long.Parse(branchId ?? "0") }
+                Variables = new { objectId = folio.Erp_Id, branchId = long.TryParse(branchId, out long _branchId) ? _branchId : 0 }
             };
 
             return POST_GRAPH<SaleConsultRes>(URL + $"/document-graph/v1/graph-v2", request, nameof(GetSaleConsult)).generatedV2;
