@@ -26,6 +26,11 @@ namespace Tests
         /// <summary>La URL del sustituto de SicarX, arrancado una vez dentro del proceso de pruebas.</summary>
         public static string SicarX => _sicarX.Value;
 
+        private static readonly Lazy<string> _ixvavik = new Lazy<string>(() => Iniciar(IxvavikStandIn.Program.Crear, Valor("IXVAVIK_URL", "http://127.0.0.1:5082")));
+
+        /// <summary>La URL del sustituto de la plataforma Ixvavik, arrancado una vez dentro del proceso de pruebas.</summary>
+        public static string Ixvavik => _ixvavik.Value;
+
         private static string Iniciar(Func<string[], Microsoft.AspNetCore.Builder.WebApplication> crear, string url)
         {
             crear(new[] { "--urls", url }).StartAsync().GetAwaiter().GetResult();
