@@ -6,7 +6,7 @@ cd "$(dirname "$0")/.."
 SUDO=$([ "$(id -u)" = 0 ] || echo sudo)
 if ! command -v isql-fb >/dev/null || [ ! -x /usr/sbin/fbguard ]; then
   $SUDO apt-get update
-  DEBIAN_FRONTEND=noninteractive $SUDO -E apt-get install -y firebird3.0-server
+  $SUDO env DEBIAN_FRONTEND=noninteractive apt-get install -y firebird3.0-server
 fi
 pgrep -x fbguard >/dev/null || $SUDO /usr/sbin/fbguard -daemon -forever
 for i in $(seq 1 30); do (echo > /dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 1; done
