@@ -27,8 +27,6 @@ namespace SicarX.Models
     public class SelfUser
     {
         public string uuid { get; set; }
-        public string name { get; set; }
-        public string email { get; set; }
     }
 
     /// <summary>

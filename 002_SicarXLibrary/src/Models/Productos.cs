@@ -67,7 +67,6 @@ namespace SicarX.Models
     public class Mixer
     {
         public decimal quantity { get; set; }
-        public string parentId { get; set; }
         public string productId { get; set; }
     }
 

@@ -47,7 +47,6 @@ namespace SicarX.Models
     {
         public long id { get; set; }
         public long branchId { get; set; }
-        public string serie { get; set; }
         public long folio { get; set; }
         public string status { get; set; }
     }
