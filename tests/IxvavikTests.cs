@@ -80,7 +80,9 @@ namespace Tests
             var config = Sesion();
             string erpFolio = "V" + Ajustes.NuevoId();
             Api().POSTFolioSistemaOrigen("ML-1002", new DocumentoFoliosOrigen { Ixvavik_Id = 502, Ixvavik_Folio = "W-502", Erp_Id = "1001", Erp_Folio = erpFolio }, config, true);
-            Assert.Contains(erpFolio, Api().Get(new Venta { No_Orden = "ML-1002" }, config).Documento_FoliosOrigen.Select(d => d.Erp_Folio));
+            // Con ValidarFolio, un folio ya registrado en la orden no se vuelve a subir.
+            Api().POSTFolioSistemaOrigen("ML-1002", new DocumentoFoliosOrigen { Ixvavik_Id = 502, Ixvavik_Folio = "W-502", Erp_Id = "1002", Erp_Folio = erpFolio }, config, true);
+            Assert.Equal("1001", Api().Get(new Venta { No_Orden = "ML-1002" }, config).Documento_FoliosOrigen.Single(d => d.Erp_Folio == erpFolio).Erp_Id);
             Assert.ThrowsAny<Exception>(() => Api().POSTFolioSistemaOrigen("X", new DocumentoFoliosOrigen { Ixvavik_Folio = "W-999", Erp_Folio = "V1" }, config));
 
             Api().SendNotificacion("Ventas", "Venta ML-1002 enviada al ERP", 3, config);

@@ -164,7 +164,7 @@ namespace SharedIxvavik.Library
             if (document == null)
                 throw new Exception($"Error al generar el Documento folio de la venta {ordenId}");
 
-            if (ValidarFolio && ExistFolioSistemaOrigen(document, config))
+            if (ValidarFolio && ExistFolioSistemaOrigen(ordenId, document, config))
             {
                 Log.Logger.Information($"El folio {document.Erp_Folio} ya se encuentra registrado en la venta {ordenId}");
                 return;
@@ -187,7 +187,7 @@ namespace SharedIxvavik.Library
                 throw new Exception($"Error al subir el Documento folio de la venta {ordenId}");
         }
 
-        private bool ExistFolioSistemaOrigen(DocumentoFoliosOrigen document, Config config)
+        private bool ExistFolioSistemaOrigen(string ordenId, DocumentoFoliosOrigen document, Config config)
         {
             try
             {
@@ -198,12 +198,13 @@ namespace SharedIxvavik.Library
                 RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/Orden");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
+                request.AddQueryParameter("no_orden", ordenId, true);
                 request.AddQueryParameter("tipo_documento", "R", true);
                 request.AddQueryParameter("conDetalle", "true", true);
                 request.AddQueryParameter("sucursal_id", config.sucursal_api_id, true);
                 RestResponse response = client.Execute(request);
-                DocumentoFoliosOrigen doc  = JsonConvert.DeserializeObject<DocumentoFoliosOrigen>(response.Content);
-                return doc != null && doc.Id != null && doc.Id > 0;
+                Venta venta = JsonConvert.DeserializeObject<Venta>(response.Content);
+                return venta?.Documento_FoliosOrigen != null && venta.Documento_FoliosOrigen.Exists(d => d.Erp_Folio == document.Erp_Folio);
             }
             catch (Exception ex)
             {
