@@ -157,9 +157,10 @@ namespace IxvavikStandIn
 
         /// <summary>
         /// The branch's item with that clave, or, when autoAsignarBySKU, the one with that SKU (which
-        /// then takes the clave); a missing one is created only when crearNoExistentes.
+        /// then takes the clave); a missing one is created only when crearNoExistentes. A null price
+        /// or stock leaves the stored one as it is.
         /// </summary>
-        private async Task Actualizar(HttpContext ctx, int empresaId, int sucursalId, string clave, string sku, string nombre, float precio, float existencias)
+        private async Task Actualizar(HttpContext ctx, int empresaId, int sucursalId, string clave, string sku, string nombre, float? precio, float? existencias)
         {
             Articulo articulo;
             lock (_lock)
@@ -174,8 +175,8 @@ namespace IxvavikStandIn
                     _datos.articulos.Add(articulo = new Articulo { Id = _datos.articulos.Max(a => a.Id ?? 0) + 1, Empresa_Id = empresaId, Sucursal_Id = sucursalId, Clave = clave ?? "", Sku = sku, Nombre = nombre });
                 if (articulo != null)
                 {
-                    articulo.Precio_Base = precio;
-                    articulo.Existencias = existencias;
+                    articulo.Precio_Base = precio ?? articulo.Precio_Base;
+                    articulo.Existencias = existencias ?? articulo.Existencias;
                     articulo.Fecha_Actualizacion = DateTime.Now;
                 }
             }
@@ -183,10 +184,16 @@ namespace IxvavikStandIn
             else await Responder(ctx, 200, articulo);
         }
 
+        /// <summary>
+        /// Applies the price only when Diferencia_Precio is set and the stock only when
+        /// Diferencia_Existencia is set; with neither flag, both.
+        /// </summary>
         public async Task ActualizarPorClave(HttpContext ctx, TokenIxvavikAPI sesion)
         {
             var art = await Leer<ArticuloSimple>(ctx);
-            await Actualizar(ctx, art.Empresa_Id ?? sesion.empresa_Id, art.Sucursal_Id, art.Clave, art.Sku, art.Nombre, art.Precio, art.Existencias);
+            bool ambos = !art.Diferencia_Precio && !art.Diferencia_Existencia;
+            await Actualizar(ctx, art.Empresa_Id ?? sesion.empresa_Id, art.Sucursal_Id, art.Clave, art.Sku, art.Nombre,
+                ambos || art.Diferencia_Precio ? art.Precio : null, ambos || art.Diferencia_Existencia ? art.Existencias : null);
         }
 
         public async Task ActualizarPorSku(HttpContext ctx, TokenIxvavikAPI sesion)

@@ -49,7 +49,6 @@ namespace SicarXStandIn
     {
         private readonly JsonObject _datos;
         private readonly HashSet<string> _jwts = new HashSet<string>();
-        private readonly Dictionary<string, DateTime> _sesiones = new Dictionary<string, DateTime>();
         private readonly List<JsonObject> _ventas = new List<JsonObject>();
         private readonly object _lock = new object();
 
@@ -104,19 +103,22 @@ namespace SicarXStandIn
             }
             var expira = DateTime.UtcNow.AddMinutes((int)_datos["tokenMinutos"]);
             string token = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken("sicarx-standin", (string)_datos["usuario"]["uuid"], new[] { new Claim("branchId", branchId.ToString()), new Claim("jti", Guid.NewGuid().ToString()) }, DateTime.UtcNow.AddMinutes(-1), expira));
-            lock (_lock) _sesiones[token] = expira;
             ctx.Response.Headers["CAUTH"] = token;
             await Responder(ctx, 200, new JsonObject { ["branchId"] = branchId });
         }
 
         /// <summary>
-        /// True for a session token still in force, given raw or after "Bearer ".
+        /// True for a session token this stand-in issued (also before a restart) that is still in
+        /// force, given raw or after "Bearer ".
         /// </summary>
         private bool Autorizado(HttpContext ctx)
         {
             string token = ctx.Request.Headers.Authorization.ToString();
             token = token.StartsWith("Bearer ") ? token.Substring(7) : token;
-            lock (_lock) return _sesiones.TryGetValue(token, out DateTime expira) && expira > DateTime.UtcNow;
+            var handler = new JwtSecurityTokenHandler();
+            if (!handler.CanReadToken(token)) return false;
+            var jwt = handler.ReadJwtToken(token);
+            return jwt.Issuer == "sicarx-standin" && jwt.ValidTo > DateTime.UtcNow;
         }
 
         public async Task Self(HttpContext ctx)
