@@ -82,11 +82,18 @@ Console.WriteLine($"Plataforma: {ordenes.Count} ordenes recibidas");
 foreach (var venta in ordenes)
 {
     repoVentas.Add(venta);
-    foreach (var folio in erp.PostVenta(venta))
+    try
     {
-        repoFolios.Add(folio);
-        ixvavik.POSTFolioSistemaOrigen(venta.No_Orden, folio, tokenPlataforma);
-        Console.WriteLine($"ERP: orden {venta.No_Orden} ({venta.Folio}) -> folio {folio.Erp_Folio}{(folio.Cancelado ? " cancelado" : "")}, enviado a la plataforma");
+        foreach (var folio in erp.PostVenta(venta))
+        {
+            repoFolios.Add(folio);
+            ixvavik.POSTFolioSistemaOrigen(venta.No_Orden, folio, tokenPlataforma);
+            Console.WriteLine($"ERP: orden {venta.No_Orden} ({venta.Folio}) -> folio {folio.Erp_Folio}{(folio.Cancelado ? " cancelado" : "")}, enviado a la plataforma");
+        }
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"ERP: orden {venta.No_Orden} ({venta.Folio}) no enviada: {ex.Message}");
     }
 }
 
