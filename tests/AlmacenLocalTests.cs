@@ -107,6 +107,8 @@ namespace Tests
             Assert.Equal((HttpStatusCode.RequestTimeout, 77, fecha, fecha), (art.STATUS_CONNECTION, art.idArticuloMeli, art.Fecha_Sincronizacion, art.Fecha_Actualizacion));
 
             Assert.True(repo.Delete(new Articulo { empresa_api_id = empresaId, sucursal_api_id = 1, Clave = "C1" }));
+            // Sin Id ni Clave_Almacen, la existencia se busca por el almacen de respaldo.
+            Assert.True(new ExistenciaArticuloRepository(db).Delete(new ExistenciaPublicacion { empresa_api_id = empresaId, sucursal_api_id = 1, Clave_Articulo = "C2", Clave_Almacen = "", _Clave_Almacen = "A1" }));
             Assert.True(repo.DeleteById(repo.GetByClave("C2", 1, empresaId).Id.Value));
             Assert.Empty(repo.GetList(1, empresaId));
         }
@@ -204,6 +206,7 @@ namespace Tests
             var cifrado = new OpenEncripter().encripter("secreto");
             Assert.NotEqual("secreto", cifrado);
             Assert.Equal("secreto", new OpenEncripter().decripter(cifrado));
+            Assert.Equal("contraseña", new OpenEncripter().decripter(new OpenEncripter().encripter("contraseña")));
         }
 
         [Fact]

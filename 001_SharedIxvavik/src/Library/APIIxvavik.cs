@@ -29,7 +29,7 @@ namespace SharedIxvavik.Library
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 };
                 string json = JsonConvert.SerializeObject(new UserIxvavikAPI(_ixvavikAPIConfig.USER, _ixvavikAPIConfig.CODE));
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Login/Login", Method.Post);
                 request.AddHeader("Content-Type", "application/json");
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
@@ -53,7 +53,7 @@ namespace SharedIxvavik.Library
             {
                 var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
                 string json = JsonConvert.SerializeObject(usuario);
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Usuarios", Method.Post);
                 request.AddHeader("Content-Type", "application/json");
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
@@ -63,7 +63,7 @@ namespace SharedIxvavik.Library
                 if (response.StatusCode == HttpStatusCode.OK)
                     return JsonConvert.DeserializeObject<ApiMeliUsuario>(response.Content);
 
-                throw CreateException("LOGIN", response);
+                throw CreateException("USUARIO", response);
             }
             catch (Exception ex)
             {
@@ -79,7 +79,7 @@ namespace SharedIxvavik.Library
             {
                 ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
-            RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+            using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest($"Sucursales/GetListSucursales?paginas=0&totalXpagina=1");
             request.AddHeader("Authorization", $"Bearer {token.valor}");
 
@@ -93,7 +93,7 @@ namespace SharedIxvavik.Library
             try
             {
                 var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/Orden");
                 request.AddHeader("Content-Type", "application/json");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -128,7 +128,7 @@ namespace SharedIxvavik.Library
             try
             {
                 var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/GetListByFechaActualizacion");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
                 request.AddQueryParameter("fechaInicio", fechaInicial.ToString("yyyy-MM-dd HH:mm"), true);
@@ -175,7 +175,7 @@ namespace SharedIxvavik.Library
                 ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
             string json = JsonConvert.SerializeObject(document);
-            RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+            using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest("DocumentoFoliosOrigen", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -195,7 +195,7 @@ namespace SharedIxvavik.Library
                 {
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 };
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/Orden");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
                 request.AddQueryParameter("no_orden", ordenId, true);
@@ -225,7 +225,7 @@ namespace SharedIxvavik.Library
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 };
                 string json = JsonConvert.SerializeObject(art);
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/ActualizarPrecioExistenciaByClave", Method.Put);
                 request.AddHeader("Content-Type", "application/json");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -272,7 +272,7 @@ namespace SharedIxvavik.Library
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 };
                 string json = JsonConvert.SerializeObject(art);
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/ActualizarPrecioExistenciaBySKU", Method.Put);
                 request.AddHeader("Content-Type", "application/json");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -308,7 +308,7 @@ namespace SharedIxvavik.Library
                     ContractResolver = new CamelCasePropertyNamesContractResolver()
                 };
                 string json = JsonConvert.SerializeObject(art);
-                RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+                using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/Clave");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
                 request.AddParameter("clave", art.Clave, true);
@@ -343,7 +343,7 @@ namespace SharedIxvavik.Library
                 ContractResolver = new CamelCasePropertyNamesContractResolver()
             };
             string json = JsonConvert.SerializeObject(new { SucursalId = sucursalId, Message = msg });
-            RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
+            using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest(tipo + "/Notificacion", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("Authorization", $"Bearer {config.valor}");

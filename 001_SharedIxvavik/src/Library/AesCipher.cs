@@ -31,7 +31,7 @@ namespace SharedIxvavik.Library
             CryptoStream cryptoStream = new CryptoStream(memoryStream, aesEncryptor, CryptoStreamMode.Write);
 
             // Will contain the plain bytes
-            byte[] originalByte = Encoding.ASCII.GetBytes(plainText);
+            byte[] originalByte = Encoding.UTF8.GetBytes(plainText);
 
             // Write the encrypted data to the memory stream
             cryptoStream.Write(originalByte, 0, originalByte.Length);
@@ -86,7 +86,7 @@ namespace SharedIxvavik.Library
                     byte[] decryptedMessageBytes = memoryStream.ToArray();
 
                     // Return the decrypted data from memory stream
-                    plainText = Encoding.ASCII.GetString(decryptedMessageBytes, 0, decryptedMessageBytes.Length);
+                    plainText = Encoding.UTF8.GetString(decryptedMessageBytes, 0, decryptedMessageBytes.Length);
                 }
                 finally
                 {

@@ -64,9 +64,9 @@ namespace SharedIxvavik.Repository
                 string sql = $"SELECT[PAGINACION] * FROM articulos WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}";
 
                 // Paging applies only when limit or offset is nonzero. Example: limit 20, offset
-                // 40 gives "SELECT FIRST 20 SKIP 40 *"; with limit 0 and offset 5, FIRST 0 returns
-                // no rows.
-                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
+                // 40 gives "SELECT FIRST 20 SKIP 40 *"; with limit 0 and offset 5, FIRST is left
+                // out and every row after the fifth is returned.
+                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", (limit > 0 ? $" FIRST {limit}" : "") + $" SKIP {offset}");
 
                 var lstArticulos = (dbConexion ?? _DbConexion).Query<Articulo>(sql, transaction: transaction)?.ToList();
                 // An empty result is returned as an empty list, not null; null is returned only
@@ -92,7 +92,7 @@ namespace SharedIxvavik.Repository
                 busqueda = string.IsNullOrEmpty(busqueda) ? busqueda : busqueda.Trim().ToUpper();
                 string sql = $"SELECT[PAGINACION] * FROM articulos WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}[BUSQUEDA]";
 
-                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
+                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", (limit > 0 ? $" FIRST {limit}" : "") + $" SKIP {offset}");
                 // Whitespace-only text adds no filter. The parameter is still sent as "%...%"
                 // whether or not the SQL uses it.
                 sql = (!string.IsNullOrWhiteSpace(busqueda)) ? sql.Replace("[BUSQUEDA]", " and (upper(clave) like @BUSQUEDA or upper(sku) like @BUSQUEDA or upper(nombre) like @BUSQUEDA)") : sql.Replace("[BUSQUEDA]", "");
@@ -161,7 +161,7 @@ namespace SharedIxvavik.Repository
                 // The date is written into the SQL to the minute, so seconds are dropped; for
                 // example 10:15:59 becomes '10:15' and the filter starts at 10:15:00.
                 sql = (fechaUpdate != null) ? sql.Replace("[FECHA_ACTUALIZACION]", $" and fecha_actualizacion >= '{(fechaUpdate ?? DateTime.Now).ToString("yyyy-MM-dd HH:mm")}'") : sql.Replace("[FECHA_ACTUALIZACION]", "");
-                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
+                sql = (limit == 0 && offset == 0) ? sql.Replace("[PAGINACION]", "") : sql.Replace("[PAGINACION]", (limit > 0 ? $" FIRST {limit}" : "") + $" SKIP {offset}");
 
                 var lstArticulos = (dbConexion ?? _DbConexion).Query<ArticuloSimple>(sql, transaction: transaction)?.ToList();
                 if (lstArticulos != null ? lstArticulos.Count() > 0 : false)
@@ -207,6 +207,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
+                throw;
             }
             return null;
         }

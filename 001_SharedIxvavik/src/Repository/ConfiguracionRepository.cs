@@ -115,8 +115,8 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
+                throw;
             }
-            return null;
         }
 
         /// <summary>

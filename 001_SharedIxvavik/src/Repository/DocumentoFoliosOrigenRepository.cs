@@ -51,7 +51,6 @@ namespace SharedIxvavik.Repository
             try
             {
                 // A record is identified by its platform folio within one company and branch.
-                // GetByFolio returns null on failure, and that case yields null here too.
                 var documentos = GetByFolio(documento.Ixvavik_Folio, documento.sucursal_api_id, documento.empresa_api_id, dbConexion, transaction);
                 // An empty Erp_Folio matches the first row with the same platform folio. Otherwise
                 // the ERP folio must be equal, so one platform folio can hold several ERP folios.
@@ -59,15 +58,14 @@ namespace SharedIxvavik.Repository
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed, so callers see the same null as "not found".
+                // Errors are logged and rethrown, so callers never take a failed lookup for "not found".
                 Log.Logger.Error(ex, "Error inesperado");
+                throw;
             }
-            return null;
-
         }
 
         /// <summary>
-        /// Returns an empty list when nothing matches and null when the query fails.
+        /// Returns an empty list when nothing matches; a failed query is logged and rethrown.
         /// </summary>
         public List<DocumentoFoliosOrigen> GetByFolio(string ixvavikFolio, int sucursalId, int empresaId, IDbConnection dbConexion = null, IDbTransaction transaction = null)
         {
@@ -82,8 +80,8 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
+                throw;
             }
-            return null;
         }
 
         /// <summary>
@@ -115,7 +113,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
-                // Unlike the read methods, write failures are rethrown so a caller's transaction
+                // Like the read methods, write failures are rethrown so a caller's transaction
                 // can roll back.
                 throw;
             }

@@ -122,8 +122,8 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
+                throw;
             }
-            return null;
         }
 
         /// <summary>

@@ -57,8 +57,8 @@ namespace SharedIxvavik.Repository
         }
 
         /// <summary>
-        /// Returns the single row for the article in one warehouse, or null both when no row exists
-        /// and when the query fails; Add treats either case as "insert".
+        /// Returns the single row for the article in one warehouse, or null when no row exists; a
+        /// failed query is logged and rethrown, so Add does not take it for "insert".
         /// </summary>
         public ExistenciaPublicacion? GetByClaveArticulo(string claveArticulo, string claveAlmacen, int sucursalId, int empresaId, IDbConnection? dbConexion = null, IDbTransaction? transaction = null)
         {
@@ -71,7 +71,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
-                return null;
+                throw;
             }
         }
 
@@ -169,6 +169,8 @@ namespace SharedIxvavik.Repository
         {
             try
             {
+                item.Clave_Almacen = (string.IsNullOrEmpty(item.Clave_Almacen)) ? item._Clave_Almacen : item.Clave_Almacen;
+
                 if (item.Id == null || item.Id == 0)
                 {
                     var itemDB = GetByClaveArticulo(item.Clave_Articulo, item.Clave_Almacen, item.sucursal_api_id, item.empresa_api_id, dbConexion, transaction);

@@ -55,8 +55,8 @@ namespace SharedIxvavik.Repository
         }
 
         /// <summary>
-        /// Returns null both when no row matches and when the query fails, so a failed lookup in
-        /// Add leads to an insert.
+        /// Returns null when no row matches; a failed query is logged and rethrown, so a failed
+        /// lookup in Add does not lead to an insert.
         /// </summary>
         public PrecioPublicacion? GetByClaveArticulo(string claveArticulo, string CcaveListaPrecio, int sucursalId, int empresaId, IDbConnection? dbConexion = null, IDbTransaction? transaction = null)
         {
@@ -69,7 +69,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
-                return null;
+                throw;
             }
         }
 

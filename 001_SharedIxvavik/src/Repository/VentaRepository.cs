@@ -70,7 +70,7 @@ namespace SharedIxvavik.Repository
                     venta.Estatus = GetStatus(venta);
                     // Keeps only the first character; a null status becomes an empty string.
                     // Example: "PENDIENTE" is stored as "P", and an unknown "XYZ" as "X".
-                    venta.Estatus = String.Format("{0}", (venta.Estatus ?? "").FirstOrDefault());
+                    venta.Estatus = String.Concat((venta.Estatus ?? "").Take(1));
                     // Amounts are rounded to two decimals before storage, e.g. 10.456 becomes
                     // 10.46.
                     venta.Importe_Total = Math.Round(venta.Importe_Total, 2);
@@ -124,7 +124,7 @@ namespace SharedIxvavik.Repository
                     venta.Id = ventaExist.Id;
                 }
                 venta.Estatus = GetStatus(venta);
-                venta.Estatus = String.Format("{0}", (venta.Estatus ?? "").FirstOrDefault());
+                venta.Estatus = String.Concat((venta.Estatus ?? "").Take(1));
                 venta.Importe_Total = Math.Round(venta.Importe_Total, 2);
                 venta.Descuento_Importe = (float)Math.Round(venta.Descuento_Importe, 2);
 
@@ -144,7 +144,8 @@ namespace SharedIxvavik.Repository
         }
         /// <summary>
         /// Lists the orders of one branch. When both limit and offset are 0 the list is unpaged;
-        /// otherwise Firebird FIRST/SKIP is used, e.g. limit 20, offset 40 returns rows 41–60.
+        /// otherwise Firebird FIRST/SKIP is used, e.g. limit 20, offset 40 returns rows 41–60, and
+        /// a limit of 0 leaves FIRST out.
         /// </summary>
         public List<VentaSimple> GetList(int sucursalId, int empresaId, int limit = 0, int offset = 0, IDbConnection dbConexion = null, IDbTransaction transaction = null)
         {
@@ -153,7 +154,7 @@ namespace SharedIxvavik.Repository
                 // Only the integer ids are placed into the SQL text; the SQL itself has no ORDER
                 // BY, so paging follows the order in which the database returns rows.
                 var cSql = $@"SELECT[PAGINACION] * FROM VENTAS WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}";
-                cSql = (limit == 0 && offset == 0) ? cSql.Replace("[PAGINACION]", "") : cSql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
+                cSql = (limit == 0 && offset == 0) ? cSql.Replace("[PAGINACION]", "") : cSql.Replace("[PAGINACION]", (limit > 0 ? $" FIRST {limit}" : "") + $" SKIP {offset}");
                 var ventas = Dapper.SqlMapper.Query<VentaSimple>(dbConexion ?? _DbConexion, cSql, transaction: transaction, commandType: CommandType.Text)?.ToList();
                 if (ventas != null)
                     ventas.ForEach(venta =>
@@ -186,7 +187,7 @@ namespace SharedIxvavik.Repository
             try
             {
                 var cSql = $@"SELECT[PAGINACION] * FROM VENTAS WHERE empresa_api_id = {empresaId} and sucursal_api_id = {sucursalId}[BUSQUEDA]";
-                cSql = (limit == 0 && offset == 0) ? cSql.Replace("[PAGINACION]", "") : cSql.Replace("[PAGINACION]", $" FIRST {limit} SKIP {offset}");
+                cSql = (limit == 0 && offset == 0) ? cSql.Replace("[PAGINACION]", "") : cSql.Replace("[PAGINACION]", (limit > 0 ? $" FIRST {limit}" : "") + $" SKIP {offset}");
                 // The columns and the term are both upper-cased, so matching ignores case.
                 cSql = !string.IsNullOrWhiteSpace(busqueda) ? cSql.Replace("[BUSQUEDA]", " and (upper(No_Orden) like @busqueda or upper(Folio) like @busqueda)") : cSql.Replace("[BUSQUEDA]", "");
                 var ventas = Dapper.SqlMapper.Query<VentaSimple>(dbConexion ?? _DbConexion, cSql, new { busqueda = $"%{busqueda?.Trim().ToUpper()}%" }, transaction: transaction, commandType: CommandType.Text)?.ToList();
@@ -225,7 +226,7 @@ namespace SharedIxvavik.Repository
             }
         }
         /// <summary>
-        /// Returns the first matching order, or null when there is none or the query fails.
+        /// Returns the first matching order, or null when there is none; a failed query is rethrown.
         /// </summary>
         public VentaSimple GetByOrden(string ordenId, int sucursalId, int empresaId, IDbConnection dbConexion = null, IDbTransaction transaction = null)
         {
@@ -241,7 +242,7 @@ namespace SharedIxvavik.Repository
 
         /// <summary>
         /// Shared single-row read: takes the first row, fills in its status and folio links, and
-        /// returns null on error.
+        /// rethrows on error, so Add never takes a failed lookup for a new order.
         /// </summary>
         private VentaSimple Query(string cSql, IDbConnection dbConexion = null, IDbTransaction transaction = null, object parametros = null)
         {
@@ -259,7 +260,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
-                return null;
+                throw;
             }
         }
         /// <summary>
@@ -284,11 +285,11 @@ namespace SharedIxvavik.Repository
         }
         /// <summary>
         /// Turns a letter code or full word, in any case, into the full upper-case word; other
-        /// values are returned unchanged. A null Estatus throws here.
+        /// values, null among them, are returned unchanged.
         /// </summary>
         private string GetStatus(VentaSimple venta)
         {
-            switch (venta.Estatus.ToUpper())
+            switch (venta.Estatus?.ToUpper())
             {
                 case "F": return "FACTURADA";
                 case "T": return "TERMINADA";
