@@ -53,7 +53,7 @@ namespace SicarX.Library
 
                 Account account = new Account { email = email, password = password };
 
-                var options = new RestClient(URL_LOGIN);
+                using var options = new RestClient(URL_LOGIN);
 
                 var request = new RestRequest("account", Method.Post);
 
@@ -90,7 +90,7 @@ namespace SicarX.Library
 
             LoginSicarX loginSicarX = new LoginSicarX { jwt = tokenJWT, branchId = branchId };
 
-            var options = new RestClient(URL_LOGIN);
+            using var options = new RestClient(URL_LOGIN);
 
             var request = new RestRequest("login", Method.Post);
 
@@ -407,7 +407,7 @@ namespace SicarX.Library
                 // The first page's elements come from the first query. If that page returned null
                 // elements, allElements starts as an empty list and the later pages are still
                 // appended.
-                allElements.AddRange(data.elements);
+                allElements.AddRange(data.elements ?? new List<Agent>());
                 offset++;
                 SLEEP(750);
 
@@ -456,10 +456,10 @@ namespace SicarX.Library
 
         public SelfUser GetSelfUser()
         {
-            HttpClient client = new();
+            using HttpClient client = new();
             var request = new HttpRequestMessage(HttpMethod.Get, URL + "/company/v1/user/self");
             request.Headers.Add("Authorization", this.ValidarToken());
-            var response = client.SendAsync(request).Result;
+            using var response = client.SendAsync(request).Result;
 
             var result = response.Content.ReadAsStringAsync().Result;
 
@@ -939,11 +939,11 @@ namespace SicarX.Library
 
         private List<DocumentoFoliosOrigen> PostVenta(Venta venta, Sale sale)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, URL + "/sale/v1/sale");
             request.Headers.Add("Authorization", ValidarToken());
             request.Content = new StringContent(JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), null, "application/json");
-            HttpResponseMessage response = client.SendAsync(request).Result;
+            using HttpResponseMessage response = client.SendAsync(request).Result;
             var result = response.Content.ReadAsStringAsync().Result;
 
             // EnsureSuccessStatusCode throws on any non-success status. For that reason the else
@@ -985,12 +985,12 @@ namespace SicarX.Library
         private bool CancelSale(SaleCancel sale)
         {
             string jsonBody = JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, URL + "/documents/v1/sale/cancel");
             request.Headers.Add("Authorization", ValidarToken());
 
             request.Content = new StringContent(JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), null, "application/json");
-            HttpResponseMessage response = client.SendAsync(request).Result;
+            using HttpResponseMessage response = client.SendAsync(request).Result;
 
             var result = response.Content.ReadAsStringAsync().Result;
 
@@ -1046,7 +1046,7 @@ namespace SicarX.Library
         {
             try
             {
-                var client = new GraphQLHttpClient(endPoint, new SystemTextJsonSerializer());
+                using var client = new GraphQLHttpClient(endPoint, new SystemTextJsonSerializer());
                 // ValidarToken runs on every query, so an expired token is renewed before the
                 // request, not after a rejection.
                 client.HttpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", ValidarToken());
@@ -1089,7 +1089,7 @@ namespace SicarX.Library
 
         private RestResponse EXECUTE_REQUEST(Method method, String urlMetodo, String body = "")
         {
-            var options = new RestClient(URL);
+            using var options = new RestClient(URL);
             var request = new RestRequest(urlMetodo, method);
 
             request.AddHeader("Content-Type", "application/json");

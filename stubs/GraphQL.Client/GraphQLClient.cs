@@ -43,7 +43,7 @@ namespace GraphQL.Client.Http
 {
     using GraphQL.Client.Serializer.SystemTextJson;
 
-    public class GraphQLHttpClient
+    public class GraphQLHttpClient : IDisposable
     {
         private readonly string _endPoint;
         private readonly SystemTextJsonSerializer _serializer;
@@ -68,5 +68,7 @@ namespace GraphQL.Client.Http
                 throw new HttpRequestException($"{(int)response.StatusCode} {response.StatusCode}: {body}", null, response.StatusCode);
             return _serializer.DeserializeResponse<T>(body);
         }
+
+        public void Dispose() => HttpClient.Dispose();
     }
 }
