@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 using RestSharp;
 using Serilog;
 using SharedIxvavik.Interfaces;
@@ -24,10 +23,6 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                var settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
                 string json = JsonConvert.SerializeObject(new UserIxvavikAPI(_ixvavikAPIConfig.USER, _ixvavikAPIConfig.CODE));
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Login/Login", Method.Post);
@@ -51,7 +46,6 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
                 string json = JsonConvert.SerializeObject(usuario);
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Usuarios", Method.Post);
@@ -75,24 +69,19 @@ namespace SharedIxvavik.Library
         public bool TestConexion(Empresa empresa)
         {
             Config token = UtilsAPIService.ConvertEmpresaToConfigToken(empresa);
-            JsonSerializerSettings settings = new JsonSerializerSettings
-            {
-                ContractResolver = new CamelCasePropertyNamesContractResolver()
-            };
             using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest($"Sucursales/GetListSucursales?paginas=0&totalXpagina=1");
             request.AddHeader("Authorization", $"Bearer {token.valor}");
 
             RestResponse response = client.Execute(request);
 
-            return response.StatusCode == System.Net.HttpStatusCode.OK;
+            return response.StatusCode == HttpStatusCode.OK;
         }
 
         public Venta Get(Venta venta, Config config)
         {
             try
             {
-                var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/Orden");
                 request.AddHeader("Content-Type", "application/json");
@@ -127,7 +116,6 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                var settings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/GetListByFechaActualizacion");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -170,10 +158,6 @@ namespace SharedIxvavik.Library
                 return;
             }
 
-            var settings = new JsonSerializerSettings
-            {
-                ContractResolver = new CamelCasePropertyNamesContractResolver()
-            };
             string json = JsonConvert.SerializeObject(document);
             using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest("DocumentoFoliosOrigen", Method.Post);
@@ -191,10 +175,6 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                JsonSerializerSettings settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Ventas/Orden");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -220,10 +200,6 @@ namespace SharedIxvavik.Library
                 art.Empresa_Id = Convert.ToInt32(config.empresa_id);
                 art.Sucursal_Id = config.sucursal_api_id;
                 art.Costo_Unidad = art.Precio;
-                var settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
                 string json = JsonConvert.SerializeObject(art);
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/ActualizarPrecioExistenciaByClave", Method.Put);
@@ -236,7 +212,7 @@ namespace SharedIxvavik.Library
                 request.AddQueryParameter("autoAsignarBySKU", autoAsignarBySKU, true);
 
                 RestResponse response = client.Execute(request);
-                if ((int)response.StatusCode == 429)
+                if (response.StatusCode == HttpStatusCode.TooManyRequests)
                 {
                     try
                     {
@@ -248,7 +224,7 @@ namespace SharedIxvavik.Library
                 if (response.StatusCode == HttpStatusCode.OK)
                     return JsonConvert.DeserializeObject<Articulo>(response.Content);
 
-                art.STATUS_CONNECTION = (int)response.StatusCode == 0 ? HttpStatusCode.BadRequest : response.StatusCode;
+                art.STATUS_CONNECTION = response.StatusCode == 0 ? HttpStatusCode.BadRequest : response.StatusCode;
                 throw CreateException("ARTICULO", response, art);
             }
             finally
@@ -267,10 +243,6 @@ namespace SharedIxvavik.Library
             {
                 art.Empresa_Id = Convert.ToInt32(config.empresa_id);
                 art.Sucursal_Id = config.sucursal_api_id;
-                var settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
                 string json = JsonConvert.SerializeObject(art);
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/ActualizarPrecioExistenciaBySKU", Method.Put);
@@ -303,11 +275,6 @@ namespace SharedIxvavik.Library
             {
                 art.Empresa_Id = Convert.ToInt32(config.empresa_id);
                 art.Sucursal_Id = config.sucursal_api_id;
-                JsonSerializerSettings settings = new JsonSerializerSettings
-                {
-                    ContractResolver = new CamelCasePropertyNamesContractResolver()
-                };
-                string json = JsonConvert.SerializeObject(art);
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/Clave");
                 request.AddHeader("Authorization", $"Bearer {config.valor}");
@@ -338,10 +305,6 @@ namespace SharedIxvavik.Library
 
         public void SendNotificacion(string tipo, string msg, int sucursalId, Config config)
         {
-            var settings = new JsonSerializerSettings
-            {
-                ContractResolver = new CamelCasePropertyNamesContractResolver()
-            };
             string json = JsonConvert.SerializeObject(new { SucursalId = sucursalId, Message = msg });
             using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
             RestRequest request = new RestRequest(tipo + "/Notificacion", Method.Post);
@@ -361,7 +324,7 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                if (string.IsNullOrEmpty(response.Content) || (int)response.StatusCode == 0)
+                if (string.IsNullOrEmpty(response.Content) || response.StatusCode == 0)
                 {
                     Log.Logger.Error(item == null ? MESSAGE_NOT_CONECT_SERVER : MESSAGE_NOT_CONECT_SERVER + "\n" + JsonConvert.SerializeObject(item), $"Error inesperado en {metodo}");
                     return new APIIxvavikException(metodo, MESSAGE_NOT_CONECT_SERVER, response.StatusCode);
