@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 using RestSharp;
 using SharedIxvavik.Interfaces;
 using SharedIxvavik.Library;
@@ -26,7 +25,6 @@ namespace SicarX.Library
         private List<Config> _configs;
 
         private readonly int _sleep = 1000;
-        private readonly int TooManyRequests = 429;
         private readonly string URL = "https://api.sicarx.com";
         private readonly string URL_LOGIN = "https://7ew5wkc4jsnbb6ph2bd2r4o5540hqlea.lambda-url.us-east-1.on.aws/login/v1";
 
@@ -49,11 +47,9 @@ namespace SicarX.Library
         {
             try
             {
-                var jsonSettings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-
                 Account account = new Account { email = email, password = password };
 
-                using var options = new RestClient(URL_LOGIN);
+                using var client = new RestClient(URL_LOGIN);
 
                 var request = new RestRequest("account", Method.Post);
 
@@ -61,7 +57,7 @@ namespace SicarX.Library
 
                 request.AddParameter("application/json", JsonConvert.SerializeObject(account), ParameterType.RequestBody);
 
-                RestResponse response = EXECUTE(options, request);
+                RestResponse response = EXECUTE(client, request);
 
                 if (response.StatusCode == HttpStatusCode.OK)
                     return JsonConvert.DeserializeObject<AccountRes>(response.Content ?? "").jwt;
@@ -86,11 +82,9 @@ namespace SicarX.Library
             if (string.IsNullOrEmpty(tokenJWT))
                 throw new Exception("No se pudo obtener el token");
 
-            var jsonSettings = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() };
-
             LoginSicarX loginSicarX = new LoginSicarX { jwt = tokenJWT, branchId = branchId };
 
-            using var options = new RestClient(URL_LOGIN);
+            using var client = new RestClient(URL_LOGIN);
 
             var request = new RestRequest("login", Method.Post);
 
@@ -98,7 +92,7 @@ namespace SicarX.Library
 
             request.AddParameter("application/json", JsonConvert.SerializeObject(loginSicarX), ParameterType.RequestBody);
 
-            RestResponse response = EXECUTE(options, request);
+            RestResponse response = EXECUTE(client, request);
 
             if (response.StatusCode != HttpStatusCode.OK)
                 throw new Exception(GetError(response));
@@ -147,10 +141,10 @@ namespace SicarX.Library
             try
             {
                 JwtSecurityTokenHandler jwt = new JwtSecurityTokenHandler();
-                SecurityToken symeticSecurityToken = jwt.ReadJwtToken(accessToken);
+                SecurityToken securityToken = jwt.ReadJwtToken(accessToken);
                 // ValidTo is compared in UTC. A token expiring within the current call can still
                 // be sent and then rejected by the server.
-                if (DateTime.UtcNow <= symeticSecurityToken.ValidTo)
+                if (DateTime.UtcNow <= securityToken.ValidTo)
                     return accessToken!;
 
             }
@@ -329,10 +323,7 @@ namespace SicarX.Library
                 Variables = new { id = uuid }
             };
 
-            AgentId Id = POST_GRAPH<AgentId>(URL + $"/agent/v1/catalogue/graphToSpecification", request, nameof(GetAgent));
-
-
-            return Id.agentId;
+            return POST_GRAPH<AgentId>(URL + $"/agent/v1/catalogue/graphToSpecification", request, nameof(GetAgent)).agentId;
         }
 
         public List<Agent> GetAgents()
@@ -464,7 +455,7 @@ namespace SicarX.Library
             var result = response.Content.ReadAsStringAsync().Result;
 
             if (response.EnsureSuccessStatusCode().StatusCode == HttpStatusCode.OK)
-                return JsonConvert.DeserializeObject<SelfUser>(response.Content.ReadAsStringAsync().Result);
+                return JsonConvert.DeserializeObject<SelfUser>(result);
             else
                 throw new Exception(result);
         }
@@ -521,8 +512,8 @@ namespace SicarX.Library
             var WAREHOUSE = !string.IsNullOrEmpty(almacen) ? ", warehouse: $warehouse" : "";
 
             var _priceList = !string.IsNullOrEmpty(priceListId) ? ", $priceList: UUID!" : "";
-            var _priceList2 = !string.IsNullOrEmpty(priceListId) ? ", priceListId: $priceList" : "";
-            var PRICE_LIST = !string.IsNullOrEmpty(priceListId) ? ", priceList: $priceList" : "";
+            var PRICE_LIST = !string.IsNullOrEmpty(priceListId) ? ", priceListId: $priceList" : "";
+            var PRICE_LIST2 = !string.IsNullOrEmpty(priceListId) ? ", priceList: $priceList" : "";
 
             GraphQLRequest request = new GraphQLRequest
             {
@@ -640,8 +631,8 @@ namespace SicarX.Library
             // unused value in Variables is sent along anyway.
             request.Query = request.Query
                 .Replace("[PRICE_LIST_UUID]", _priceList)
-                .Replace("[$PRICE_LIST]", _priceList2)
-                .Replace("[$PRICE_LIST2]", PRICE_LIST)
+                .Replace("[$PRICE_LIST]", PRICE_LIST)
+                .Replace("[$PRICE_LIST2]", PRICE_LIST2)
                 .Replace("[WAREHOUSE_UUID]", _warehouse)
                 .Replace("[$WAREHOUSE]", WAREHOUSE);
 
@@ -949,7 +940,7 @@ namespace SicarX.Library
             // EnsureSuccessStatusCode throws on any non-success status. For that reason the else
             // branch is reached only for success codes other than 200 and 201.
             if (response.EnsureSuccessStatusCode().StatusCode == HttpStatusCode.OK || response.EnsureSuccessStatusCode().StatusCode == HttpStatusCode.Created)
-                return _Conversor.ConvertSaleToDocumentoFolios(venta, JsonConvert.DeserializeObject<SaleRes>(response.Content.ReadAsStringAsync().Result));
+                return _Conversor.ConvertSaleToDocumentoFolios(venta, JsonConvert.DeserializeObject<SaleRes>(result));
             else
                 throw new Exception(result + "\n" + JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }));
         }
@@ -984,15 +975,12 @@ namespace SicarX.Library
 
         private bool CancelSale(SaleCancel sale)
         {
-            string jsonBody = JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
             using HttpClient client = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, URL + "/documents/v1/sale/cancel");
             request.Headers.Add("Authorization", ValidarToken());
 
             request.Content = new StringContent(JsonConvert.SerializeObject(sale, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), null, "application/json");
             using HttpResponseMessage response = client.SendAsync(request).Result;
-
-            var result = response.Content.ReadAsStringAsync().Result;
 
             // Any non-success status throws instead of returning false, so false is returned only
             // for success codes other than 200 and 201.
@@ -1089,7 +1077,7 @@ namespace SicarX.Library
 
         private RestResponse EXECUTE_REQUEST(Method method, String urlMetodo, String body = "")
         {
-            using var options = new RestClient(URL);
+            using var client = new RestClient(URL);
             var request = new RestRequest(urlMetodo, method);
 
             request.AddHeader("Content-Type", "application/json");
@@ -1100,7 +1088,7 @@ namespace SicarX.Library
             if (!string.IsNullOrEmpty(body))
                 request.AddStringBody(body, DataFormat.Json);
 
-            return EXECUTE(options, request);
+            return EXECUTE(client, request);
         }
 
         /// <summary>
@@ -1110,7 +1098,7 @@ namespace SicarX.Library
         private RestResponse EXECUTE(RestClient restClient, RestRequest request)
         {
             var response = restClient.Execute(request);
-            if ((int)response.StatusCode == TooManyRequests)
+            if (response.StatusCode == HttpStatusCode.TooManyRequests)
             {
                 SLEEP(_sleep);
                 response = restClient.Execute(request);
