@@ -30,14 +30,14 @@ namespace SharedIxvavik.Repository
             _DbConexion = DBContext.GetInstance().GetConnection(cfgBD);
             // Called by every constructor, so the SQL dialect is always set to Firebird before any
             // Insert, Update or Delete builds its SQL.
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
             this.iPrecioArticuloRepository = new PrecioArticuloRepository(cfgBD);
             this.iExistenciaArticuloRepository = new ExistenciaArticuloRepository(cfgBD);
         }
         public ArticuloRepository(DBConfig cfgBD, IPrecioArticuloRepository iPrecioArticuloRepository, IExistenciaArticuloRepository iExistenciaArticuloRepository)
         {
             _DbConexion = DBContext.GetInstance().GetConnection(cfgBD);
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
             this.iPrecioArticuloRepository = iPrecioArticuloRepository;
             this.iExistenciaArticuloRepository = iExistenciaArticuloRepository;
         }
@@ -49,7 +49,7 @@ namespace SharedIxvavik.Repository
         public ArticuloRepository(IDbConnection dbConnection, IPrecioArticuloRepository iPrecioArticuloRepository, IExistenciaArticuloRepository iExistenciaArticuloRepository)
         {
             _DbConexion = dbConnection;
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
             this.iPrecioArticuloRepository = iPrecioArticuloRepository;
             this.iExistenciaArticuloRepository = iExistenciaArticuloRepository;
         }
@@ -72,7 +72,7 @@ namespace SharedIxvavik.Repository
                 // An empty result is returned as an empty list, not null; null is returned only
                 // after an error, which is logged.
                 if (lstArticulos != null ? lstArticulos.Count() > 0 : false)
-                    lstArticulos.ForEach(art => { art = GetArt(art, dbConexion, transaction); });
+                    lstArticulos.ForEach(art => GetArt(art, dbConexion, transaction));
 
                 return lstArticulos;
             }
@@ -294,7 +294,7 @@ namespace SharedIxvavik.Repository
                 art.Fecha_Actualizacion = DateTime.Now;
                 // The result reflects only the product row; the child rows below are added even
                 // when no row was updated.
-                var result = ((dbConexion ?? _DbConexion).Update(art, transaction) > 0) ? true : false;
+                var result = (dbConexion ?? _DbConexion).Update(art, transaction) > 0;
 
                 if (art.ExistenciaPublicaciones?.Count() > 0)
                     art.ExistenciaPublicaciones.ForEach(e => iExistenciaArticuloRepository.Add(e, dbConexion, transaction));
@@ -315,11 +315,11 @@ namespace SharedIxvavik.Repository
         {
             // Statuses are mapped before saving: 429 and 522 are stored as RequestTimeout, 422 as
             // InternalServerError, and 0 as BadRequest.
-            if ((int)status == 429 || (int)status == 522)
+            if (status == System.Net.HttpStatusCode.TooManyRequests || (int)status == 522)
                 status = System.Net.HttpStatusCode.RequestTimeout;
-            if ((int)status == 422)
+            if (status == System.Net.HttpStatusCode.UnprocessableEntity)
                 status = System.Net.HttpStatusCode.InternalServerError;
-            if ((int)status == 0)
+            if (status == 0)
                 status = System.Net.HttpStatusCode.BadRequest;
 
             return Execute($"UPDATE ARTICULOS SET STATUS_CONNECTION = @STATUS_CONNECTION WHERE ID = @ID;", new { STATUS_CONNECTION = status, ID = id }, dbConexion, transaction);
@@ -337,7 +337,7 @@ namespace SharedIxvavik.Repository
             return Execute($"UPDATE ARTICULOS SET Fecha_Actualizacion = @Fecha_Actualizacion WHERE ID = @ID;", new { Fecha_Actualizacion = fechaUpdate, ID = id }, dbConexion, transaction);
         }
 
-        public bool RestaurarDiferencias(Models.ArticuloSimple art, IDbConnection dbConexion = null, IDbTransaction transaction = null)
+        public bool RestaurarDiferencias(ArticuloSimple art, IDbConnection dbConexion = null, IDbTransaction transaction = null)
         {
             try
             {
@@ -374,7 +374,7 @@ namespace SharedIxvavik.Repository
                 }
 
                 // Errors here are logged and reported as false, not rethrown as in Add and Update.
-                return ((dbConexion ?? _DbConexion).Delete(art, transaction) > 0) ? true : false;
+                return (dbConexion ?? _DbConexion).Delete(art, transaction) > 0;
             }
             catch (Exception ex)
             {

@@ -132,15 +132,15 @@ namespace SharedIxvavik.Repository
             {
                 // Add is an upsert keyed by company, branch and name. Only the first match is used
                 // if the name repeats.
-                Configuracion Config = GetByApiId(configuracion.empresa_api_id, configuracion.sucursal_api_id, dbConexion, transaction, configuracion.nombre).FirstOrDefault();
-                if (Config == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
+                Configuracion configEncontrada = GetByApiId(configuracion.empresa_api_id, configuracion.sucursal_api_id, dbConexion, transaction, configuracion.nombre).FirstOrDefault();
+                if (configEncontrada == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
                     return (dbConexion ?? _DbConexion).Insert(configuracion, transaction);
                 else
                 {
-                    configuracion.Id = Config.Id; // setear el id de la empresa para que actualice
+                    configuracion.Id = configEncontrada.Id; // setear el id de la empresa para que actualice
                     // When the update touches no row, Add throws instead of returning null.
                     if (Update(configuracion, dbConexion, transaction))
-                        return Config.Id;
+                        return configEncontrada.Id;
                     else
                         throw new Exception(string.Format("Error, la configuraciones {0} con la empresa_api_id {1} ya existe", configuracion.nombre, configuracion.empresa_api_id));
                 }
@@ -168,11 +168,11 @@ namespace SharedIxvavik.Repository
                 // when no such setting exists.
                 if (configuracion.Id == null || configuracion.Id == 0) // buscar el id de la empresa si no lo tienen y no existe arrojar error
                 {
-                    Configuracion Config = GetByApiId(configuracion.empresa_api_id, configuracion.sucursal_api_id, dbConexion, transaction, configuracion.nombre).FirstOrDefault();
-                    if (Config == null)
+                    Configuracion configEncontrada = GetByApiId(configuracion.empresa_api_id, configuracion.sucursal_api_id, dbConexion, transaction, configuracion.nombre).FirstOrDefault();
+                    if (configEncontrada == null)
                         throw new Exception(string.Format("No se encontro ninguna configuracion con el id {0}", configuracion.empresa_api_id));
 
-                    configuracion.Id = Config.Id;
+                    configuracion.Id = configEncontrada.Id;
                 }
 
                 return (dbConexion ?? _DbConexion).Update(configuracion, transaction) > 0;

@@ -97,14 +97,14 @@ namespace SharedIxvavik.Repository
             {
                 // Add works as an upsert: it inserts when no matching record exists and otherwise
                 // updates the existing row.
-                DocumentoFoliosOrigen Documento = GetByDocumento(documento, dbConexion, transaction);
-                if (Documento == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
+                DocumentoFoliosOrigen documentoEncontrado = GetByDocumento(documento, dbConexion, transaction);
+                if (documentoEncontrado == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
                     return (dbConexion ?? _DbConexion).Insert(documento, transaction);
                 else
                 {
                     // Copying the stored Id is what makes Update target the existing row instead
                     // of resolving it again.
-                    documento.Id = Documento.Id; // setear el id de la empresa para que actualice
+                    documento.Id = documentoEncontrado.Id; // setear el id de la empresa para que actualice
                     // Returns null when the update touched zero rows, so a null result does not
                     // always mean an error.
                     return Update(documento, dbConexion, transaction) ? documento.Id : null;
@@ -134,11 +134,11 @@ namespace SharedIxvavik.Repository
                 // folio, and the method throws if no row exists.
                 if (documento.Id == null || documento.Id == 0) // buscar el id de la empresa si no lo tienen y no existe arrojar error
                 {
-                    DocumentoFoliosOrigen Documento = GetByDocumento(documento, dbConexion, transaction);
-                    if (Documento == null)
+                    DocumentoFoliosOrigen documentoEncontrado = GetByDocumento(documento, dbConexion, transaction);
+                    if (documentoEncontrado == null)
                         throw new Exception("No se encontro ninguna documeto folio de la venta " + documento.Ixvavik_Folio);
 
-                    documento.Id = Documento.Id;
+                    documento.Id = documentoEncontrado.Id;
                 }
 
                 // Writes every mapped column of the entity, not only the changed ones.
@@ -161,11 +161,11 @@ namespace SharedIxvavik.Repository
             {
                 if (documento.Id == null || documento.Id == 0) // buscar el id de la empresa si no lo tienen y no existe arrojar error
                 {
-                    DocumentoFoliosOrigen Documento = GetByDocumento(documento, dbConexion, transaction);
-                    if (Documento == null)
+                    DocumentoFoliosOrigen documentoEncontrado = GetByDocumento(documento, dbConexion, transaction);
+                    if (documentoEncontrado == null)
                         throw new Exception("No se encontro ninguna documeto folio de la venta " + documento.Ixvavik_Folio);
 
-                    documento.Id = Documento.Id;
+                    documento.Id = documentoEncontrado.Id;
                 }
 
                 // Returns false when no row has the resolved Id.

@@ -207,8 +207,8 @@ namespace SharedIxvavik.Repository
             {
                 // Unlike the other repositories, Add is not an upsert. An existing company and
                 // branch pair causes an exception.
-                Empresa Empresa = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
-                if (Empresa == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
+                Empresa empresaEncontrada = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
+                if (empresaEncontrada == null) // Si es nuevo agregarlo, de lo contrario actualizarlo
                     return (dbConexion ?? _DbConexion).Insert(empresa, transaction);
                 else
                     throw new Exception(string.Format("Error, la empresa {0} con la empresa_api_id {1} ya existe", empresa.nombre, empresa.empresa_api_id));
@@ -236,11 +236,11 @@ namespace SharedIxvavik.Repository
                 // method throws when that pair has no row.
                 if (empresa.Id == null || empresa.Id == 0) // buscar el id de la empresa si no lo tienen y no existe arrojar error
                 {
-                    Empresa Empresa = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
-                    if (Empresa == null)
+                    Empresa empresaEncontrada = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
+                    if (empresaEncontrada == null)
                         throw new Exception(string.Format("No se encontro ninguna empresa con el id {0}", empresa.empresa_api_id));
 
-                    empresa.Id = Empresa.Id;
+                    empresa.Id = empresaEncontrada.Id;
                 }
 
                 return (dbConexion ?? _DbConexion).Update(empresa, transaction) > 0;
@@ -265,11 +265,11 @@ namespace SharedIxvavik.Repository
             {
                 if (empresa.Id == null || empresa.Id == 0) // buscar el id de la empresa si no lo tienen y no existe arrojar error
                 {
-                    Empresa Empresa = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
-                    if (Empresa == null)
+                    Empresa empresaEncontrada = GetByApiId(empresa.empresa_api_id, empresa.sucursal_api_id, dbConexion, transaction);
+                    if (empresaEncontrada == null)
                         throw new Exception(string.Format("No se encontro ninguna empresa con el id {0}", empresa.empresa_api_id));
 
-                    empresa.Id = Empresa.Id;
+                    empresa.Id = empresaEncontrada.Id;
                 }
 
                 // Only fecha_ultima_sincro is written. Both parameters are read from properties of

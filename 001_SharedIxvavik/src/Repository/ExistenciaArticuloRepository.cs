@@ -25,13 +25,13 @@ namespace SharedIxvavik.Repository
             _DbConexion = DBContext.GetInstance().GetConnection(cfgBD);
             // The Firebird dialect is set on Dapper.Repo, not on this instance, so every
             // repository using that class gets this dialect.
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
         }
 
         public ExistenciaArticuloRepository(IDbConnection dbConnection)
         {
             _DbConexion = dbConnection;
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace SharedIxvavik.Repository
             catch (Exception ex)
             {
                 Log.Logger.Error(ex, "Error inesperado");
-                return null; ;
+                return null;
             }
         }
 

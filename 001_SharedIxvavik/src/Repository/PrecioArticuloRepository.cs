@@ -24,13 +24,13 @@ namespace SharedIxvavik.Repository
             _DbConexion = DBContext.GetInstance().GetConnection(cfgBD);
             // Sets the dialect on Dapper.Repo, which is not tied to this instance, so it applies
             // to all users of that class.
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
         }
 
         public PrecioArticuloRepository(IDbConnection dbConnection)
         {
             _DbConexion = dbConnection;
-            Dapper.Repo.SetDialect(Dapper.Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
         }
 
         /// <summary>
@@ -58,12 +58,12 @@ namespace SharedIxvavik.Repository
         /// Returns null when no row matches; a failed query is logged and rethrown, so a failed
         /// lookup in Add does not lead to an insert.
         /// </summary>
-        public PrecioPublicacion? GetByClaveArticulo(string claveArticulo, string CcaveListaPrecio, int sucursalId, int empresaId, IDbConnection? dbConexion = null, IDbTransaction? transaction = null)
+        public PrecioPublicacion? GetByClaveArticulo(string claveArticulo, string claveListaPrecio, int sucursalId, int empresaId, IDbConnection? dbConexion = null, IDbTransaction? transaction = null)
         {
             try
             {
-                var cSqlComand = "SELECT * FROM precios_articulos WHERE empresa_api_id = @empresaId and sucursal_api_id = @sucursalId and clave_articulo = @claveArticulo and clave_lista_precio = @CcaveListaPrecio";
-                var parameters = new { empresaId, sucursalId, claveArticulo, CcaveListaPrecio };
+                var cSqlComand = "SELECT * FROM precios_articulos WHERE empresa_api_id = @empresaId and sucursal_api_id = @sucursalId and clave_articulo = @claveArticulo and clave_lista_precio = @claveListaPrecio";
+                var parameters = new { empresaId, sucursalId, claveArticulo, claveListaPrecio };
                 return dbConexion != null ? dbConexion.Query<PrecioPublicacion>(cSqlComand, parameters, transaction: transaction).FirstOrDefault() : _DbConexion.Query<PrecioPublicacion>(cSqlComand, parameters, transaction: transaction).FirstOrDefault();
             }
             catch (Exception ex)

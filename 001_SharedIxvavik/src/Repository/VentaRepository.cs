@@ -6,7 +6,6 @@ using SharedIxvavik.Models;
 using SharedIxvavik.Interfaces.IRepository;
 using SharedIxvavik.Library;
 using System.Data;
-using System.Data.SqlClient;
 using Serilog;
 
 namespace SharedIxvavik.Repository
@@ -29,7 +28,7 @@ namespace SharedIxvavik.Repository
             this._DbConexion = DBContext.GetInstance().GetConnection(cfgBD);
             // The dialect is set globally on Repo, so every later Repo.Insert or Repo.Update in
             // the process generates Firebird SQL.
-            Dapper.Repo.SetDialect(Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
             this.iDocumentoFoliosOrigenRepository = _IDocumentoFoliosOrigenRepository ?? new DocumentoFoliosOrigenRepository(cfgBD);
         }
 
@@ -39,7 +38,7 @@ namespace SharedIxvavik.Repository
         public VentaRepository(IDbConnection dbConnection, IDocumentoFoliosOrigenRepository _IDocumentoFoliosOrigenRepository = null)
         {
             this._DbConexion = dbConnection;
-            Dapper.Repo.SetDialect(Repo.Dialect.Firebird);
+            Repo.SetDialect(Repo.Dialect.Firebird);
             this.iDocumentoFoliosOrigenRepository = _IDocumentoFoliosOrigenRepository ?? new DocumentoFoliosOrigenRepository(dbConnection);
         }
 

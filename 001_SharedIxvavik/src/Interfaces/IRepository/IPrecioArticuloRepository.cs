@@ -15,7 +15,7 @@ namespace SharedIxvavik.Interfaces.IRepository
         /// </summary>
         List<PrecioPublicacion> GetByClaveArticulo(string claveArticulo, int sucursalId, int empresaId, IDbConnection dbConexion = null, IDbTransaction transaction = null);
 
-        PrecioPublicacion GetByClaveArticulo(string claveArticulo, string CcaveListaPrecio, int sucursalId, int empresaId, IDbConnection dbConexion = null, IDbTransaction transaction = null);
+        PrecioPublicacion GetByClaveArticulo(string claveArticulo, string claveListaPrecio, int sucursalId, int empresaId, IDbConnection dbConexion = null, IDbTransaction transaction = null);
 
         int? Add(PrecioPublicacion item, IDbConnection dbConexion = null, IDbTransaction transaction = null);
 
