@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J1-J7 contra el servidor Firebird real, por los repositorios como los arma quien los usa.
+    /// Contra el servidor Firebird real, por los repositorios como los arma quien los usa.
     /// </summary>
     public class AlmacenLocalTests
     {
@@ -26,7 +26,7 @@ namespace Tests
         };
 
         [Fact]
-        public void J1_Empresas()
+        public void Empresas()
         {
             var repo = new EmpresaRepository(db);
             var empresa = new Empresa { empresa_api_id = empresaId, sucursal_api_id = 2, nombre = "Acme " + empresaId, usuario = $"ventas{empresaId}@acme.mx", erp = "SICARX", sincroniza_articulos = true, token = "tk" };
@@ -57,7 +57,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J2_Configuraciones()
+        public void Configuraciones()
         {
             var repo = new ConfiguracionRepository(db);
             int id = repo.Add(new Configuracion { empresa_api_id = empresaId, sucursal_api_id = 1, nombre = "EMAIL", valor = "a@b.mx" }).Value;
@@ -80,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_ArticulosConPrecioYExistencia()
+        public void ArticulosConPrecioYExistencia()
         {
             var repo = new ArticuloRepository(db);
             int id = repo.Add(NuevoArticulo("C1", 100m, 12m)).Value;
@@ -114,7 +114,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_DiferenciasDePrecioYExistencia()
+        public void DiferenciasDePrecioYExistencia()
         {
             var repo = new ArticuloRepository(db);
             var desde = DateTime.Now.AddMinutes(-1);
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_Ventas()
+        public void Ventas()
         {
             var repo = new VentaRepository(db);
             var venta = new Venta
@@ -163,7 +163,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_FoliosDelErp()
+        public void FoliosDelErp()
         {
             var repo = new DocumentoFoliosOrigenRepository(db);
             var doc = new DocumentoFoliosOrigen { empresa_api_id = empresaId, sucursal_api_id = 1, Ixvavik_Id = 5, Ixvavik_Folio = "V1", Erp_Id = "99", Erp_Folio = "A-1" };
@@ -179,7 +179,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_Ayudantes()
+        public void Ayudantes()
         {
             Assert.True(DBContext.GetInstance().TestConexion(db));
             Assert.False(DBContext.GetInstance().TestConexion(new DBConfig { CADENACONEXION = db.CADENACONEXION, USUARIO = db.USUARIO, CLAVE = "mala", RUTABD = db.RUTABD, DATABASENAME = db.DATABASENAME, HOST = db.HOST, PUERTO = db.PUERTO }));

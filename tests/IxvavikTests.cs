@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J8-J11: APIIxvavik como lo arma quien lo usa, contra el sustituto de la plataforma Ixvavik.
+    /// APIIxvavik como lo arma quien lo usa, contra el sustituto de la plataforma Ixvavik.
     /// </summary>
     public class IxvavikTests
     {
@@ -19,7 +19,7 @@ namespace Tests
         private static Config Sesion() => new Config { empresa_id = 7, sucursal_api_id = 3, nombre = "TOKEN", valor = Api().Login().token };
 
         [Fact]
-        public void J8_SesionYCuentas()
+        public void SesionYCuentas()
         {
             var token = Api().Login();
             Assert.Equal((7, 3, "tienda@ixvavik.test"), (token.empresa_Id, token.sucursal_Id, token.userName));
@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_PublicarArticulos()
+        public void PublicarArticulos()
         {
             var config = Sesion();
             var martillo = Api().Add(new ArticuloSimple { Clave = "pr-martillo", Sku = "MART-01", Precio = 150, Existencias = 10 }, config, "SICARX");
@@ -65,7 +65,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J10_Ordenes()
+        public void Ordenes()
         {
             var config = Sesion();
             var orden = Api().Get(new Venta { No_Orden = "ML-1001" }, config);
@@ -75,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J11_FoliosYAvisos()
+        public void FoliosYAvisos()
         {
             var config = Sesion();
             string erpFolio = "V" + Ajustes.NuevoId();

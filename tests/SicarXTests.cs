@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// J12-J15: APISicarX como lo arma quien lo usa, contra el sustituto de la nube de SicarX.
+    /// APISicarX como lo arma quien lo usa, contra el sustituto de la nube de SicarX.
     /// </summary>
     public class SicarXTests
     {
@@ -25,7 +25,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J12_Login()
+        public void Login()
         {
             var api = new APISicarX(Configs());
             string token = api.Login("demo@sicarx.test", Utils.CalcularSHA512("demo123"), 1);
@@ -53,7 +53,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J13_Catalogos()
+        public void Catalogos()
         {
             var api = new APISicarX(Configs());
             var principal = api.GetPrecioPrincipal();
@@ -80,7 +80,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J14_Articulos()
+        public void Articulos()
         {
             var api = new APISicarX(Configs());
             var martillo = api.GetArticuloByClave("pr-martillo", "2");
@@ -129,7 +129,7 @@ namespace Tests
         };
 
         [Fact]
-        public void J15_Ventas()
+        public void Ventas()
         {
             var api = new APISicarX(Configs(("cliente_erp", "ag-001"), ("caja_cobro_erp", "cj-1")));
             var folios = api.PostVenta(NuevaVenta("pr-martillo"));

@@ -19,7 +19,7 @@ namespace SharedIxvavik.Models
     }
 
     /// <summary>
-    /// Also maps to configuraciones but has no Key attribute, and its company column is empty_id
+    /// Also maps to configuraciones but has no Key attribute, and its company column is empresa_id
     /// rather than empresa_api_id.
     /// </summary>
     [Table("configuraciones")]
