@@ -14,5 +14,5 @@ for i in $(seq 1 30); do (echo > /dev/tcp/127.0.0.1/3050) 2>/dev/null && break; 
 BD=/var/lib/firebird/3.0/data/${FB_DATABASENAME:-ixvavik.fdb}
 $SUDO rm -f "$BD"
 echo "CREATE DATABASE '127.0.0.1:$BD' USER 'SYSDBA' PASSWORD '$ISC_PASSWORD' DEFAULT CHARACTER SET UTF8;" | isql-fb -q
-isql-fb -q -user SYSDBA -password "$ISC_PASSWORD" "127.0.0.1:$BD" -i 001_SharedIxvavik/sql/schema.sql
+isql-fb -q -user SYSDBA -password "$ISC_PASSWORD" "127.0.0.1:$BD" -i SharedIxvavik/sql/schema.sql
 echo "Base creada: $BD"
