@@ -197,7 +197,7 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                art.Empresa_Id = Convert.ToInt32(config.empresa_id);
+                art.Empresa_Id = config.empresa_id;
                 art.Sucursal_Id = config.sucursal_api_id;
                 art.Costo_Unidad = art.Precio;
                 string json = JsonConvert.SerializeObject(art);
@@ -241,7 +241,7 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                art.Empresa_Id = Convert.ToInt32(config.empresa_id);
+                art.Empresa_Id = config.empresa_id;
                 art.Sucursal_Id = config.sucursal_api_id;
                 string json = JsonConvert.SerializeObject(art);
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
@@ -273,7 +273,7 @@ namespace SharedIxvavik.Library
         {
             try
             {
-                art.Empresa_Id = Convert.ToInt32(config.empresa_id);
+                art.Empresa_Id = config.empresa_id;
                 art.Sucursal_Id = config.sucursal_api_id;
                 using RestClient client = new RestClient(_ixvavikAPIConfig.API_URL);
                 RestRequest request = new RestRequest("Articulos/Clave");

@@ -214,9 +214,8 @@ namespace SharedIxvavik.Repository
 
         private Articulo GetArt(Articulo art, IDbConnection dbConexion = null, IDbTransaction transaction = null)
         {
-            // The casts throw if either id is null, and the caller's catch logs the error.
-            art.PreciosPublicacion = iPrecioArticuloRepository.GetByClaveArticulo(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
-            art.ExistenciaPublicaciones = iExistenciaArticuloRepository.GetByClaveArticulo(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
+            art.PreciosPublicacion = iPrecioArticuloRepository.GetByClaveArticulo(art.Clave, art.sucursal_api_id, art.empresa_api_id, dbConexion, transaction);
+            art.ExistenciaPublicaciones = iExistenciaArticuloRepository.GetByClaveArticulo(art.Clave, art.sucursal_api_id, art.empresa_api_id, dbConexion, transaction);
             return art;
         }
 
@@ -226,7 +225,7 @@ namespace SharedIxvavik.Repository
             {
                 // The lookup uses the caller's connection and transaction, so it sees rows written
                 // earlier in the caller's open transaction.
-                var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
+                var artEncontrado = GetByClave(art.Clave, art.sucursal_api_id, art.empresa_api_id, dbConexion, transaction);
                 if (artEncontrado == null)
                 {
                     // Si no existe el articulo
@@ -282,7 +281,7 @@ namespace SharedIxvavik.Repository
                 if (art.Id == null || art.Id == 0)
                 {
                     // Si no existe el articulo entonces lo buscamos
-                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
+                    var artEncontrado = GetByClave(art.Clave, art.sucursal_api_id, art.empresa_api_id, dbConexion, transaction);
                     if (artEncontrado == null)
                         throw new Exception("No se encontro ningun articulo " + art.Clave);
 
@@ -366,7 +365,7 @@ namespace SharedIxvavik.Repository
                 if (art.Id == null || art.Id == 0)
                 {
                     // Si no existe el articulo entonces lo buscamos
-                    var artEncontrado = GetByClave(art.Clave, (int)art.sucursal_api_id, (int)art.empresa_api_id, dbConexion, transaction);
+                    var artEncontrado = GetByClave(art.Clave, art.sucursal_api_id, art.empresa_api_id, dbConexion, transaction);
                     if (artEncontrado == null)
                         throw new Exception("No se encontro ningun articulo " + art.Clave);
 
